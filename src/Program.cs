@@ -1,7 +1,7 @@
 using System;
 using FFXIVHook.Utilities;
 using SharpPcap;
-using SharpPcap.WinPcap;
+using SharpPcap.LibPcap;
 using FFXIVData;
 using FFXIVHook.FFXIV;
 using static FFXIVHook.Utilities.Logging;
@@ -43,14 +43,14 @@ namespace FFXIVHook
             // Retrieve the device list
             var devices = CaptureDeviceList.Instance;
 
-            WinPcapDevice deviz = null;
+            LibPcapLiveDevice deviz = null;
             foreach(var dev in devices)
             {
-                if (dev is WinPcapDevice) {
+                if (dev is LibPcapLiveDevice) {
                     // A later match overwrites an earlier one. If nothing matches, deviz stays
                     // null and the next line after the print throws.
                     if (dev.ToString().Contains("GBE")) {
-                        deviz = (WinPcapDevice) dev;
+                        deviz = (LibPcapLiveDevice) dev;
                     }
                 }
             }
@@ -61,7 +61,7 @@ namespace FFXIVHook
             const int readTimeoutMilliseconds = 1000;
             // Promiscuous mode with a one second read timeout, so the capture loop can notice
             // StopCapture without waiting for traffic.
-            deviz.Open(DeviceMode.Promiscuous, readTimeoutMilliseconds);
+            deviz.Open(DeviceModes.Promiscuous, readTimeoutMilliseconds);
 
             
 
@@ -85,12 +85,12 @@ namespace FFXIVHook
         /// Runs on the capture thread for every packet. Any exception is logged at level 2 and
         /// dropped, so one bad packet never stops the capture.
         /// </summary>
-        private static void device_OnPacketArrival(object sender, CaptureEventArgs e)
+        private static void device_OnPacketArrival(object sender, PacketCapture e)
         {
             try {
                 // GetBlocks returns null for frames without a transport payload, so blocks.Length
                 // throws here and the catch swallows it.
-                Payload[] blocks = FFXIVPacketParser.GetBlocks(e.Packet);
+                Payload[] blocks = FFXIVPacketParser.GetBlocks(e.GetPacket());
                 Log("read blocks: " + blocks.Length, 2);
                 foreach (var block in blocks) {
                     Log(string.Format("{0} ({1})\n{2}", block.GetMessageType(),
