@@ -13,12 +13,12 @@ namespace FFXIVHook.Utilities
     /// relative to start.
     /// </summary>
     public struct Payload {
-        public short start;
+        public int start;
         public short size;
         public byte[] data;
 
         public byte this[int i] => data[start + i];
-        public Payload(short start, short size, byte[] data) {
+        public Payload(int start, short size, byte[] data) {
             this.start = start;
             this.size = size;
             this.data = data;
@@ -81,8 +81,8 @@ namespace FFXIVHook.Utilities
             var index = rawPacket.Data[IndexOffset];
             
             // A continuation is accepted only when the byte at offset 19 equals the previous value
-            // plus one. Any other frame is parsed as a new message.
-            if (_openData != null && (index == _openIndex+1))
+            // plus one, wrapping from 255 to 0. Any other frame is parsed as a new message.
+            if (_openData != null && (index == (byte)(_openIndex+1)))
             {
                 Log("adding: "+index+"; "+pbytes.Length, 2);
                 // The copy is clamped to the buffer, but the position still advances by the full
@@ -104,10 +104,10 @@ namespace FFXIVHook.Utilities
             {
                 if (pbytes.ContainsAt(DataHeader, 0))
                 {
-                    // The 16-bit total length at offset 24 decides whether the frame holds the
+                    // The 32-bit total length at offset 24 decides whether the frame holds the
                     // whole message. For example, 1460 bytes received of 3000 opens a buffer of
                     // 3000.
-                    var size = BitConverter.ToInt16(pbytes, SizeIndex);
+                    var size = BitConverter.ToInt32(pbytes, SizeIndex);
                     if (pbytes.Length < size)
                     {
                         Log("waiting for block: "+index+"; " + size + "; " + pbytes.Length, 2);
@@ -150,7 +150,7 @@ namespace FFXIVHook.Utilities
             Log(blocknum + " blocks", 2);
             var payloads = new Payload[blocknum];
             
-            short start = 0;
+            int start = 0;
             for (int i = 0; i < blocknum; i++) {
                 // Each block begins with its own Int16 length. Blocks are consecutive, so the
                 // start offset is the running sum of the lengths.

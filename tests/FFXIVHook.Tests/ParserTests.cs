@@ -97,6 +97,17 @@ namespace FFXIVHook.Tests
             // Not id 21, so this frame is a new message rather than the rest of the open one.
             Assert.Empty(FFXIVPacketParser.GetBlocks(Frame(22, bundle.Skip(60).ToArray())));
             AssertChatThenInquire(FFXIVPacketParser.GetBlocks(Frame(23, bundle)));
+
+            Assert.Empty(FFXIVPacketParser.GetBlocks(Frame(255, bundle.Take(60).ToArray())));
+            AssertChatThenInquire(FFXIVPacketParser.GetBlocks(Frame(0, bundle.Skip(60).ToArray())));
+
+            // Over 32767 bytes, with the inquire block last.
+            var large = Bundle(false, Enumerable.Repeat(Block(FFXIVPacketType.ChatMessage), 700)
+                .Append(Block(FFXIVPacketType.QuestInquire, 40, 65, 3)).ToArray());
+            Assert.Empty(FFXIVPacketParser.GetBlocks(Frame(30, large.Take(1460).ToArray())));
+            var blocks = FFXIVPacketParser.GetBlocks(Frame(31, large.Skip(1460).ToArray()));
+            Assert.Equal(701, blocks.Length);
+            Assert.Equal(65, QuestUtil.GetQuestId(blocks[700]));
         }
 
         [Fact]
