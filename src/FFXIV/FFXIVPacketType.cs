@@ -28,19 +28,19 @@ namespace FFXIVHook.FFXIV
         /// </summary>
         private static Dictionary<int, string> messageTypes =
             new Dictionary<int, string> {
-                [100] = "chat",
-                [299] = "ask",
-                [169] = "cancel",
-                [384] = "abandon",
-                [323] = "mapmark",
-                [289] = "dialog",
-                [352] = "inquired",
-                [312] = "state1",
-                [339] = "state2",
-                [347] = "objective",
-                [338] = "allquests",
-                [362] = "conversation exit",
-                [296] = "intermediate quest"
+                [ChatMessage] = "chat",
+                [QuestAsk] = "ask",
+                [QuestCancel] = "cancel",
+                [QuestAbandon] = "abandon",
+                [MapMarker] = "mapmark",
+                [QuestDialog] = "dialog",
+                [QuestInquire] = "inquired",
+                [QuestState1] = "state1",
+                [QuestState2] = "state2",
+                [QuestObjective] = "objective",
+                [AllQuests] = "allquests",
+                [QuestConversationDone] = "conversation exit",
+                [QuestConversation] = "intermediate quest"
             };
 
         public static string GetName(int type) {
