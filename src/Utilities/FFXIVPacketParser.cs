@@ -93,11 +93,11 @@ namespace FFXIVHook.Utilities
                 if (_openPosition >= _openSize)
                 {
                     Log("finished data: " + _openPosition + "; " + _openSize, 2);
-                    var ob2 = _openData;
+                    var completeData = _openData;
                     _openSize = 0;
                     _openPosition = 0;
                     _openData = null;
-                    return ProcessCompleteBuffer(ob2, index);
+                    return ProcessCompleteBuffer(completeData, index);
                 }
             }
             else
@@ -136,10 +136,8 @@ namespace FFXIVHook.Utilities
                 Log("not decompressing", 2);
                 // An uncompressed body starts at offset 40, which is where the compression marker
                 // would otherwise be.
-                byte[] bb = new byte[bytes.Length - CompressionTypeIndex];
-                Array.Copy(bytes, CompressionTypeIndex, bb, 0, bytes.Length - CompressionTypeIndex);
-
-                pb = bb;
+                pb = new byte[bytes.Length - CompressionTypeIndex];
+                Array.Copy(bytes, CompressionTypeIndex, pb, 0, bytes.Length - CompressionTypeIndex);
             }
             var blocknum = 0;
             // The block count is an Int16 at offset 30. Buffers of 31 bytes or fewer yield no
@@ -154,10 +152,10 @@ namespace FFXIVHook.Utilities
             for (int i = 0; i < blocknum; i++) {
                 // Each block begins with its own Int16 length. Blocks are consecutive, so the
                 // start offset is the running sum of the lengths.
-                var tt = BitConverter.ToInt16(pb, start);
-                payloads[i] = new Payload(start, tt, pb);
-                start += tt;
-                Log("*len: "+tt, 2);
+                var blockSize = BitConverter.ToInt16(pb, start);
+                payloads[i] = new Payload(start, blockSize, pb);
+                start += blockSize;
+                Log("*len: "+blockSize, 2);
             }
             return payloads;
         }
