@@ -136,8 +136,7 @@ namespace FFXIVHook.Utilities
                 Log("not decompressing", 2);
                 // An uncompressed body starts at offset 40, which is where the compression marker
                 // would otherwise be.
-                pb = new byte[bytes.Length - CompressionTypeIndex];
-                Array.Copy(bytes, CompressionTypeIndex, pb, 0, bytes.Length - CompressionTypeIndex);
+                pb = bytes.CopyRange(CompressionTypeIndex, bytes.Length - CompressionTypeIndex);
             }
             var blocknum = 0;
             // The block count is an Int16 at offset 30. Buffers of 31 bytes or fewer yield no
